@@ -90,6 +90,9 @@ namespace Kissle {
                 // The old UI's menu items are removed first, so menus from earlier UIs do not pile
                 // up.
                 btnListGenerationAlgorithm.DropDownItems.Clear();
+                // An earlier UI without a customizable list may have hidden the menu.
+                btnListGenerationAlgorithm.Visible = true;
+                separator.Visible = true;
                 foreach (ToolStripMenuItem menu in CurrentUI.GetListCustomizationMenu()) {
                     btnListGenerationAlgorithm.DropDownItems.Add(menu);
                 }
@@ -295,7 +298,11 @@ Kissle-related assemblies loaded:
                     } catch (ArgumentOutOfRangeException) {
                         lstPages.SelectedIndex -= 1;
                     }
+                    object shown = lstPages.SelectedItem;
                     lstPages.Items.RemoveAt(index);
+                    // Mono keeps the selected index when an earlier item is removed, which would
+                    // select the item after the shown one, so the selection is put back.
+                    if (lstPages.SelectedItem != shown) lstPages.SelectedItem = shown;
                     // One new page is requested for each page removed, so the queue keeps its
                     // length while the generator has pages.
                     RefillPages(1);

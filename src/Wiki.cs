@@ -647,15 +647,21 @@ namespace Kissle
 
         public bool IsUserAdmin
         {
-            // The group check runs once and its result is cached in IsAdmin. It is a substring
-            // match on the raw response text, not a parsed group list.
-            get { return this.IsAdmin ?? (this.IsAdmin = this.Query("meta=userinfo&uiprop=groups").Contains("sysop")).Value; }
+            // The group check runs once and its result is cached in IsAdmin. It reads the
+            // user's group list, not the user's name.
+            get { return this.IsAdmin ?? (this.IsAdmin = this.IsUserInGroup("sysop")).Value; }
         }
 
         public bool IsUserRollback
         {
-            // This is cached the same way as IsUserAdmin, using a substring match on "rollbacker".
-            get { return this.IsRollback ?? (this.IsRollback = this.Query("meta=userinfo&uiprop=groups").Contains("rollbacker")).Value; }
+            // This is cached the same way as IsUserAdmin, looking for the "rollbacker" group.
+            get { return this.IsRollback ?? (this.IsRollback = this.IsUserInGroup("rollbacker")).Value; }
+        }
+
+        private bool IsUserInGroup(string group)
+        {
+            XPathDocument doc = new XPathDocument(new StringReader(this.Query("meta=userinfo&uiprop=groups")));
+            return (bool)doc.CreateNavigator().Evaluate("boolean(//userinfo/groups/g[. = '" + group + "'])");
         }
 
         #endregion
