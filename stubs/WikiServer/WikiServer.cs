@@ -78,14 +78,14 @@ namespace Kissle.Stubs
         private DateTime clock = DateTime.MinValue;
 
         /// <summary>
-        /// Loads the wiki from a seed: &lt;user name password groups/&gt; and &lt;page title author timestamp&gt;text&lt;/page&gt; elements.
+        /// Loads the wiki from a seed: &lt;user name password groups/&gt; and &lt;page title author timestamp&gt;text&lt;/page&gt; elements; a title given again adds a revision.
         /// </summary>
         public WikiServer(XDocument seed)
         {
             foreach (XElement u in seed.Root.Elements("user"))
                 this.users.Add(new User { Name = (string)u.Attribute("name"), Password = (string)u.Attribute("password"), Groups = ((string)u.Attribute("groups") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) });
             foreach (XElement p in seed.Root.Elements("page"))
-                this.Save(null, (string)p.Attribute("title"), p.Value, (string)p.Attribute("author"), "", false, ParseTime((string)p.Attribute("timestamp")));
+                this.Save(this.Find((string)p.Attribute("title")), (string)p.Attribute("title"), p.Value, (string)p.Attribute("author"), "", false, ParseTime((string)p.Attribute("timestamp")));
         }
 
         /// <summary>
