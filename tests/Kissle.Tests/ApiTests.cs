@@ -151,7 +151,7 @@ namespace Kissle.Tests
             Assert.False(Login("Admin").IsUserRollback);
             Assert.True(Login("Roller").IsUserRollback);
             Assert.False(Login("Roller").IsUserAdmin);
-            API fan = Login("Sysop Fan");
+            API fan = Login("Not a sysop or rollbacker");
             Assert.False(fan.IsUserAdmin);
             Assert.False(fan.IsUserRollback);
         }

@@ -46,7 +46,7 @@ namespace Kissle.Tests
         private static XDocument Seed()
         {
             XElement wiki = new XElement("wiki");
-            foreach (string[] user in new[] { new[] { "Admin", "sysop" }, new[] { "Roller", "rollbacker" }, new[] { "Plain", "" }, new[] { "Sysop Fan", "" }, new[] { "Listed", "" } })
+            foreach (string[] user in new[] { new[] { "Admin", "sysop" }, new[] { "Roller", "rollbacker" }, new[] { "Plain", "" }, new[] { "Not a sysop or rollbacker", "" }, new[] { "Listed", "" } })
                 wiki.Add(new XElement("user", new XAttribute("name", user[0]), new XAttribute("password", "pw"), new XAttribute("groups", user[1])));
             DateTime time = new DateTime(2009, 6, 1, 0, 0, 0, DateTimeKind.Utc);
             Action<string, string> page = (title, text) => wiki.Add(new XElement("page", new XAttribute("title", title), new XAttribute("author", "Plain"),
