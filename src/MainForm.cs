@@ -100,8 +100,10 @@ namespace Kissle {
                 btnListGenerationAlgorithm.Visible = false;
                 separator.Visible = false;
             }
-            // Each UI supplies its own page generator, and later refills read from this generator.
+            // Each UI supplies its own page generator, and later refills read from this generator
+            // from its start.
             Generator = CurrentUI.GetPageGenerator();
+            PageEnumerator = null;
             
             // Load the tool strip.
             ToolStrip.Items.Clear();
@@ -315,11 +317,13 @@ Kissle-related assemblies loaded:
             /// <param name="count">The count of pages to fill in.</param>
             private void RefillPages(int count) {
                 // The enumerator is created once per generator and then kept, so each refill
-                // continues where the last one stopped. ReloadAllPages sets it to null to start
-                // over.
+                // continues where the last one stopped. ReloadAllPages and ChangeUI set it to null
+                // to start over.
                 if (PageEnumerator == null) PageEnumerator = Generator.GetPageListEnumerator().GetEnumerator();
                 // While a reload is waiting for refills to drain, no new refill is queued.
                 if (StopRefills) return;
+                // A UI switch may reset the field while this refill runs, so it keeps its own.
+                IEnumerator<Page> enumerator = PageEnumerator;
 
                 // The fetching runs on a pool thread, and list changes go through Invoke because
                 // the ListBox must be changed on its own thread.
@@ -329,7 +333,7 @@ Kissle-related assemblies loaded:
                     Interlocked.Increment(ref RefillsExecuting);
                     // The lock keeps two refills from advancing the shared enumerator at the same
                     // time.
-                    lock (PageEnumerator) {
+                    lock (enumerator) {
                         // Get the list of already-returned pages.
                         IList<Page> returnedPages = Generator.GetReturnedPages(count);
                         lstPages.Invoke(new MethodInvoker(()=> {
@@ -337,8 +341,8 @@ Kissle-related assemblies loaded:
                                 lstPages.Items.Add(page);
                         }));
                         // Fill it in.
-                        for (int i = returnedPages.Count; i < count && !StopRefills && PageEnumerator.MoveNext(); i++)
-                            lstPages.Invoke(new MethodInvoker(()=> lstPages.Items.Add(PageEnumerator.Current)));
+                        for (int i = returnedPages.Count; i < count && !StopRefills && enumerator.MoveNext(); i++)
+                            lstPages.Invoke(new MethodInvoker(()=> lstPages.Items.Add(enumerator.Current)));
                     }
                     Interlocked.Decrement(ref RefillsExecuting);
                 });

@@ -135,6 +135,10 @@ namespace Kissle.Tests
             Assert.False(Field<ToolStripDropDownButton>(form, "btnListGenerationAlgorithm").Available);
             Assert.Null(Button("Clear pending"));
             Assert.Contains(CurrentUI.GetArticleView(), Field<ToolStripContainer>(form, "ToolStripContainer").ContentPanel.Controls.Cast<Control>());
+            Kissle.api.EditPage("Apple", "[[Category:Fruit]]", "", EditType.Replace, null, false);
+            Button("Refill").PerformClick();
+            Pump(() => Pages().Count == 11);
+            Assert.Equal("Apple", Pages().Last());
             Button("Patrol").PerformClick();
             Assert.Same(patrol, CurrentUI);
             Assert.True(Field<ToolStripDropDownButton>(form, "btnListGenerationAlgorithm").Available);
