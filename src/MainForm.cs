@@ -73,9 +73,10 @@ namespace Kissle {
                 ToolStripContainer.ContentPanel.Controls.Add(actionView);
 
                 // Adjust the size of the view to the size of the panel.
-                if (!(actionView.Right < ToolStripContainer.ContentPanel.ClientSize.Width + 15)) {
-                    // The article view gives up the width by which the action view overflows, and
-                    // then the action view is moved back next to its narrower left neighbour.
+                if (!(actionView.Right < ToolStripContainer.ContentPanel.ClientSize.Width - 15)) {
+                    // The article view gives up the width by which the action view reaches past the
+                    // panel's 15 pixel right margin, and then the action view is moved back next to
+                    // its narrower left neighbour.
                     articleView.Width -= actionView.Right - ToolStripContainer.ContentPanel.ClientSize.Width + 15;
                     actionView.Location = new System.Drawing.Point(articleView.Location.X + articleView.Width + 3, articleView.Location.Y);
                 }
@@ -324,13 +325,13 @@ Kissle-related assemblies loaded:
                 if (StopRefills) return;
                 // A UI switch may reset the field while this refill runs, so it keeps its own.
                 IEnumerator<Page> enumerator = PageEnumerator;
+                // ReloadAllPages polls this counter to learn when every queued or running refill
+                // has ended, so it is counted before it is queued.
+                Interlocked.Increment(ref RefillsExecuting);
 
                 // The fetching runs on a pool thread, and list changes go through Invoke because
                 // the ListBox must be changed on its own thread.
                 ThreadPool.QueueUserWorkItem((e) => {
-                    // ReloadAllPages polls this counter to learn when every running refill has
-                    // ended.
-                    Interlocked.Increment(ref RefillsExecuting);
                     // The lock keeps two refills from advancing the shared enumerator at the same
                     // time.
                     lock (enumerator) {

@@ -21,9 +21,9 @@ namespace Kissle
             // Expect100Continue is turned off for all web requests made by this process.
             ServicePointManager.Expect100Continue = false;
 
-            //Verify all the assembly in the current directory
+            //Verify all the assembly in the application's own folder
             foreach (string file in Directory.GetFiles(
-                Environment.CurrentDirectory, "*.dll"))
+                AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
             {
                 // Any failure while loading or scanning a file is swallowed, so components added
                 // before the failure stay and the next file is tried.
@@ -32,18 +32,18 @@ namespace Kissle
                     // Directory.GetFiles already returns full paths, so Path.Combine leaves the
                     // file path unchanged.
                     Assembly asmbly = Assembly.LoadFrom(
-                        Path.Combine(Environment.CurrentDirectory, file));
+                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file));
                     // An assembly is scanned only if it carries KissleAttribute and does not carry
                     // KissleSkipAssemblyAttribute.
                     if (!asmbly.IsDefined(typeof(KissleSkipAssemblyAttribute), false) &&
                         asmbly.IsDefined(typeof(KissleAttribute), false))
                     {
-                        // Only exported types are scanned; a type that implements both interfaces
-                        // is registered as a UI only.
+                        // Only exported classes that are not abstract are registered; a type that
+                        // implements both interfaces is registered as a UI only.
                         foreach (Type type in asmbly.GetExportedTypes())
                         {
                             //Add the available user interface classes
-                            if (type.IsClass && typeof(IKissleUI).IsAssignableFrom(type))
+                            if (type.IsClass && !type.IsAbstract && typeof(IKissleUI).IsAssignableFrom(type))
                             {
 #pragma warning disable 618
                                 // Each component is built with its parameterless constructor; a
@@ -54,7 +54,7 @@ namespace Kissle
                             }
 
                             //Add the available Kissle Plugin classes
-                            else if (type.IsClass && typeof(IKisslePlugin).IsAssignableFrom(type))
+                            else if (type.IsClass && !type.IsAbstract && typeof(IKisslePlugin).IsAssignableFrom(type))
                             {
 #pragma warning disable 618
                                 Kissle.Plugins.Add(new KissleComponentInfo(

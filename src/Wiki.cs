@@ -172,7 +172,7 @@ namespace Kissle
                         string str = this.Query(query);
                         XPathDocument doc = new XPathDocument(new StringReader(str));
                         XPathNavigator nav = doc.CreateNavigator();
-                        if ((bool)nav.Evaluate("boolean(//query-continue)"))
+                        if ((bool)nav.Evaluate("boolean(//query-continue//@rcstart)"))
                             next = (string)nav.Evaluate("string(//@rcstart)");
                         else
                             next = null;
@@ -217,7 +217,7 @@ namespace Kissle
                             XPathDocument doc = new XPathDocument(new StringReader(str));
                             XPathNavigator nav = doc.CreateNavigator();
                             XPathNodeIterator iterator = (XPathNodeIterator)nav.Evaluate("//rc");
-                            if ((bool)nav.Evaluate("boolean(//query-continue)"))
+                            if ((bool)nav.Evaluate("boolean(//query-continue//@rcstart)"))
                                 firstElementOrLater = (string)nav.Evaluate("string(//@rcstart)");
                             else
                                 firstElementOrLater = delayEnd;
@@ -262,7 +262,7 @@ namespace Kissle
                             XPathDocument doc = new XPathDocument(new StringReader(str));
                             XPathNavigator nav = doc.CreateNavigator();
                             XPathNodeIterator iterator = (XPathNodeIterator)nav.Evaluate("//rc");
-                            if ((bool)nav.Evaluate("boolean(//query-continue)"))
+                            if ((bool)nav.Evaluate("boolean(//query-continue//@rcstart)"))
                                 next = (string)nav.Evaluate("string(//@rcstart)");
                             else
                                 next = "END";
@@ -330,13 +330,13 @@ namespace Kissle
             {
                 string query = baseQuery;
                 // Continuation uses the rvstartid returned by query-continue. The loop ends when
-                // no continuation is present.
+                // no continuation with an rvstartid is present.
                 if (start != null)
                     query += "&rvstartid=" + start;
                 string str = this.Query(query);
                 XPathDocument doc = new XPathDocument(new StringReader(str));
                 XPathNavigator nav = doc.CreateNavigator();
-                if ((bool)nav.Evaluate("boolean(//query-continue)"))
+                if ((bool)nav.Evaluate("boolean(//query-continue//@rvstartid)"))
                     start = (string)nav.Evaluate("string(//@rvstartid)");
                 else
                     start = null;
@@ -777,8 +777,9 @@ namespace Kissle
                     using (Stream requestStream = request.GetRequestStream())
                         requestStream.Write(bytes, 0, bytes.Length);
                 }
-                StreamReader streamReader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8);
-                return streamReader.ReadToEnd();
+                using (WebResponse response = request.GetResponse())
+                using (StreamReader streamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                    return streamReader.ReadToEnd();
             }
             catch (WebException e)
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -49,6 +51,37 @@ namespace Kissle.Tests
             Assert.Equal(55, history.Select(r => r.ID).Distinct().Count());
             Assert.Equal("Revision 54", history[0].Text);
             Assert.Equal("Revision 0", history[54].Text);
+            // A newer wiki continues with rccontinue and rvcontinue, which Kissle does not read:
+            // the lists end after their first batch instead of asking for it again and again.
+            HttpListener newer = new HttpListener();
+            newer.Prefixes.Add(Url.Replace("/w/api.php", "/newer/"));
+            newer.Start();
+            byte[] reply = Encoding.UTF8.GetBytes("<api><query><recentchanges><rc title=\"A\" rcid=\"1\" pageid=\"1\" user=\"Plain\"/></recentchanges>"
+                + "<pages><page pageid=\"1\" title=\"A\"><revisions><rev revid=\"1\"/></revisions></page></pages></query>"
+                + "<query-continue><recentchanges rccontinue=\"2\"/><revisions rvcontinue=\"2\"/></query-continue></api>");
+            ThreadPool.QueueUserWorkItem(s =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerResponse response = newer.GetContext().Response;
+                        response.OutputStream.Write(reply, 0, reply.Length);
+                        response.Close();
+                    }
+                }
+                catch (Exception) { }
+            });
+            try
+            {
+                API newerApi = new API("Plain", "pw", Url.Replace("/w/", "/newer/"));
+                Assert.Single(newerApi.GetRevisionEnumerator(new Page(newerApi, "A", null, "1", null)).Take(2));
+                Assert.Single(newerApi.GetPageEnumerator(PageListSource.NewPages, new NewPagesPageListArgs { StartFromOlder = true }).Take(2));
+            }
+            finally
+            {
+                newer.Close();
+            }
         }
 
         [Fact]

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using System.Windows.Forms;
 using Kissle.Stubs;
 using Xunit;
+using Label = System.Windows.Forms.Label;
 
 namespace Kissle.Tests
 {
@@ -64,7 +68,15 @@ namespace Kissle.Tests
         [Fact]
         public void StartRegistersTheComponentsOfKissleAssemblies()
         {
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            // Beside Kissle lies an assembly with an abstract plugin before a plugin; the start
+            // is made from another working folder.
+            AssemblyBuilder extra = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("KissleExtra"), AssemblyBuilderAccess.RunAndSave, AppDomain.CurrentDomain.BaseDirectory);
+            extra.SetCustomAttribute(new CustomAttributeBuilder(typeof(KissleAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+            ModuleBuilder module = extra.DefineDynamicModule("KissleExtra.dll", "KissleExtra.dll");
+            module.DefineType("AbstractPlugin", TypeAttributes.Public | TypeAttributes.Abstract, typeof(WordCountPlugin)).CreateType();
+            module.DefineType("ExtraPlugin", TypeAttributes.Public, typeof(WordCountPlugin)).CreateType();
+            extra.Save("KissleExtra.dll");
+            Environment.CurrentDirectory = Path.GetTempPath();
             EventHandler closeLogin = (s, e) =>
             {
                 foreach (Login login in Application.OpenForms.OfType<Login>().ToList())
@@ -80,7 +92,7 @@ namespace Kissle.Tests
                 Application.Idle -= closeLogin;
             }
             Assert.Equal(new[] { typeof(NewPagesUI), typeof(PageHistoryUI) }, Kissle.UIs.Select(ui => ui.component.GetType()));
-            Assert.Equal(new[] { typeof(WordCountPlugin) }, Kissle.Plugins.Select(p => p.component.GetType()));
+            Assert.Equal(new[] { "ExtraPlugin", "WordCountPlugin" }, Kissle.Plugins.Select(p => p.component.GetType().Name).OrderBy(n => n, StringComparer.Ordinal));
         }
 
         [Fact]
