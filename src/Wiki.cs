@@ -272,7 +272,6 @@ namespace Kissle
                                 string rcid = xml.GetAttribute("rcid", "");
                                 string id = xml.GetAttribute("pageid", "");
                                 string creator = xml.GetAttribute("user", "");
-                                Page p = new Page(this, title, rcid, id, creator);
    
                                 str = this.Query("prop=info&pageids=" + id);
                                 doc = new XPathDocument(new StringReader(str));
@@ -441,9 +440,9 @@ namespace Kissle
             if (!String.IsNullOrEmpty(timestamp))
                 post += "&basetimestamp=" + HttpUtility.UrlEncode(timestamp);
             // A null markMinor sends neither flag, leaving the choice to the server's default.
-            if ((bool?)markMinor == true)
+            if (markMinor == true)
                 post += "&minor=1";
-            else if ((bool?)markMinor == false)
+            else if (markMinor == false)
                 post += "&notminor=1";
             post += "&token=" + HttpUtility.UrlEncode(this.EditToken);
 
