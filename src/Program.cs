@@ -29,18 +29,15 @@ namespace Kissle
                 // before the failure stay and the next file is tried.
                 try
                 {
-                    // Directory.GetFiles already returns full paths, so Path.Combine leaves the
-                    // file path unchanged.
-                    Assembly asmbly = Assembly.LoadFrom(
-                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file));
+                    Assembly assembly = Assembly.LoadFrom(file);
                     // An assembly is scanned only if it carries KissleAttribute and does not carry
                     // KissleSkipAssemblyAttribute.
-                    if (!asmbly.IsDefined(typeof(KissleSkipAssemblyAttribute), false) &&
-                        asmbly.IsDefined(typeof(KissleAttribute), false))
+                    if (!assembly.IsDefined(typeof(KissleSkipAssemblyAttribute), false) &&
+                        assembly.IsDefined(typeof(KissleAttribute), false))
                     {
                         // Only exported classes that are not abstract are registered; a type that
                         // implements both interfaces is registered as a UI only.
-                        foreach (Type type in asmbly.GetExportedTypes())
+                        foreach (Type type in assembly.GetExportedTypes())
                         {
                             //Add the available user interface classes
                             if (type.IsClass && !type.IsAbstract && typeof(IKissleUI).IsAssignableFrom(type))
