@@ -24,7 +24,7 @@ namespace Kissle {
             this.lstPages = new System.Windows.Forms.ListBox();
             this.ToolStripContainer = new System.Windows.Forms.ToolStripContainer();
             this.StatusStrip = new System.Windows.Forms.StatusStrip();
-            this.toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel();
+            this.lblProgress = new System.Windows.Forms.ToolStripStatusLabel();
             this.barProgress = new System.Windows.Forms.ToolStripProgressBar();
             this.lblPending = new System.Windows.Forms.ToolStripStatusLabel();
             this.barPending = new System.Windows.Forms.ToolStripProgressBar();
@@ -85,7 +85,7 @@ namespace Kissle {
             // 
             this.StatusStrip.Dock = System.Windows.Forms.DockStyle.None;
             this.StatusStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripStatusLabel1,
+            this.lblProgress,
             this.barProgress,
             this.lblPending,
             this.barPending,
@@ -95,11 +95,11 @@ namespace Kissle {
             this.StatusStrip.Size = new System.Drawing.Size(1284, 22);
             this.StatusStrip.TabIndex = 0;
             // 
-            // toolStripStatusLabel1
+            // lblProgress
             // 
-            this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
-            this.toolStripStatusLabel1.Size = new System.Drawing.Size(81, 17);
-            this.toolStripStatusLabel1.Text = "Load progress";
+            this.lblProgress.Name = "lblProgress";
+            this.lblProgress.Size = new System.Drawing.Size(81, 17);
+            this.lblProgress.Text = "Load progress";
             // 
             // barProgress
             // 
@@ -226,7 +226,7 @@ namespace Kissle {
         private System.Windows.Forms.StatusStrip StatusStrip;
         private System.Windows.Forms.ToolStripProgressBar barProgress;
         private System.Windows.Forms.ToolStripStatusLabel lblStatus;
-        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel1;
+        private System.Windows.Forms.ToolStripStatusLabel lblProgress;
         private System.Windows.Forms.ToolStripStatusLabel lblPending;
         private System.Windows.Forms.ToolStripProgressBar barPending;
         private System.Windows.Forms.ToolStripButton btnAbout;

@@ -125,7 +125,7 @@ namespace Kissle {
             foreach (KissleComponentInfo uiInfo in Kissle.UIs) {
                 ToolStripButton btn = new ToolStripButton(uiInfo.ComponentDescription.VeryShortDescription);
                 IKissleUI ui = uiInfo.component as IKissleUI;
-                btn.Click += (e, p)=> {
+                btn.Click += (sender, args)=> {
                     // Change the UI if the current UI is not this UI. If the current UI is this UI, set the button's "checked" state.
                     if (CurrentUI != ui) {
                         // The switch only happens when every counted edit has completed (Value ==
@@ -155,7 +155,7 @@ namespace Kissle {
                     // Check to make sure the plugin is compatible with the UI, and is authorized.
                     if (plugin.IsCompatibleWithUI(CurrentUI.UIEx.PluginCompatibilityGUID) && pluginInfo.IsUserAuthorized) {
                         ToolStripButton btn = new ToolStripButton(pluginInfo.ComponentDescription.VeryShortDescription);
-                        btn.Click += (e, p)=> {
+                        btn.Click += (sender, args)=> {
                             // CheckOnClick toggles Checked before Click runs, so Checked is the
                             // state the user asked for. On failure the toggle is undone.
                             if (btn.Checked) {
